@@ -23,7 +23,12 @@ namespace PowerCoach.Controllers
             if (ModelState.IsValid)
             {
                 // Send confirmation email
-                await UserAuthService.Register(model);
+                var result = await UserAuthService.Register(model);
+                if (!result.Succeed)
+                {
+                    ModelState.AddModelError("Email", "Tento email už je v našem systému zaregistrován.");
+                    return View("RegisterClient", model);
+                }
 
                 return RedirectToAction("RegistrationSuccess");
             }
@@ -118,7 +123,7 @@ namespace PowerCoach.Controllers
             // Process coach registration
             var result = await UserAuthService.SubscriptionSuccess(token, stripeSessionId);
 
-            return View();
+            return result ? View() : RedirectToAction("SubscriptionFailed");
         }
 
         [HttpGet]
@@ -151,7 +156,7 @@ namespace PowerCoach.Controllers
                             new CookieOptions { HttpOnly = true, Secure = true }
                         );
                         HttpContext.Session.SetString("jwt", result.Token);
-                        return RedirectToAction("Home", "Manage");
+                        return RedirectToAction("UserHome", "Account");
 
                     case LoginStatus.EmailNotConfirmed:
                         TempData["Message"] = result.Message;
@@ -159,7 +164,8 @@ namespace PowerCoach.Controllers
 
                     case LoginStatus.SubscriptionExpired:
                         TempData["Message"] = result.Message;
-                        return View("Login");
+                        HttpContext.Session.SetString("RenewUserId", result.UserId.ToString());
+                        return RedirectToAction("RenewSubscription", "Account");
 
                     default:
                         TempData["Message"] = result.Message;

@@ -42,7 +42,7 @@ namespace PowerCoach.Controllers
             if (await ClientService.CancelCoach(userId, id))
                 TempData["Message"] = "Nežádané zrušení plavecké evidence.";
 
-            return RedirectToAction("HomePage", "Manage");
+            return RedirectToAction("UserHome", "Account");
         }
     }
 }

@@ -165,6 +165,14 @@ namespace PowerCoach.Controllers
                 // failure leaves neither the flag nor the payment session id set.
                 TempData["IsRenewal"] = true;
                 HttpContext.Session.SetString("RenewalPaymentSession", paymentSessionId);
+                var renewUser = _context.Users.Find(Guid.Parse(renewUserId));
+                if (renewUser != null)
+                {
+                    // SubscriptionSuccess finds the user by this session and activates this plan.
+                    renewUser.PendingSubscriptionId = model.SubscriptionPlan;
+                    renewUser.PendingPaymentSessionId = paymentSessionId;
+                    _context.SaveChanges();
+                }
 
                 return Redirect(checkoutUrl);
             }

@@ -44,7 +44,7 @@ namespace PowerCoach.Controllers
             if (currentUser == null)
             {
                 TempData["Error"] = "Uživatel nebyl nalezen. Přihlaste se prosím znovu.";
-                return RedirectToAction("Login", "Account");
+                return RedirectToAction("Login", "Auth");
             }
 
             var today = DateTime.Today;

@@ -298,6 +298,7 @@ namespace PowerCoach.Controllers
             {
                 // The description is always overwritten, including with null or empty input.
                 user.ProfileDescription = model.NewProfileDescription;
+                if (model.Gender.HasValue) user.Gender = model.Gender.Value;
 
                 // An empty weight field leaves the stored weight unchanged.
                 if (!string.IsNullOrWhiteSpace(model.WeightString))

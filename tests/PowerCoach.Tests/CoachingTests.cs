@@ -27,7 +27,7 @@ namespace PowerCoach.Tests
             var all = await Page(client, $"/Community/Users?search={tag}");
             Assert.Contains(plain.Username, all);
             Assert.Contains(coach.Username, all);
-            Assert.Contains($"/Community/UserProfile?username={coach.Username}", all);
+            Assert.Contains($"/Community/UserProfile/{coach.Username}", all);
 
             var coaches = await Page(client, $"/Community/Users?search={tag}&role=1");
             Assert.Contains(coach.Username, coaches);
@@ -43,7 +43,7 @@ namespace PowerCoach.Tests
             var first = _app.AddUser(Unique("first"));
             var second = _app.AddUser(Unique("second"));
             var firstClient = await _app.LoginAs(first);
-            var profile = $"/Community/UserProfile?username={coach.Username}";
+            var profile = $"/Community/UserProfile/{coach.Username}";
             Assert.Contains("Požádat o koučování", await Page(firstClient, profile));
 
             var sent = await firstClient.PostForm(profile, "/Client/RequestCoaching", new() { ["CoachId"] = coach.Id.ToString(), ["Message"] = "Prosím o vedení" });

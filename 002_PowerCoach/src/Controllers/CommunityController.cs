@@ -68,7 +68,7 @@ namespace PowerCoach.Controllers
             return View(userList);
         }
 
-        [HttpGet]
+        [HttpGet("[controller]/[action]/{username?}")]
         public async Task<IActionResult> UserProfile(string username)
         {
             // Get current user info

@@ -107,6 +107,12 @@ namespace PowerCoach.Tests
             fields["Exercises[0].Notes"] = "Pauza na hrudi";
             var created = await coachClient.PostForm("/Training/Create", "/Training/Create", fields);
             Assert.Equal("/Training", created.Headers.Location?.OriginalString);
+            // Neither the coach nor another user may plan a training for someone who is not theirs.
+            fields["ClientId"] = stranger.Id.ToString();
+            Assert.Equal(HttpStatusCode.Forbidden, (await coachClient.PostForm("/Training/Create", "/Training/Create", fields)).StatusCode);
+            fields["ClientId"] = user.Id.ToString();
+            Assert.Equal(HttpStatusCode.Forbidden, (await (await _app.LoginAs(stranger)).PostForm("/Training/Create", "/Training/Create", fields)).StatusCode);
+            Assert.False(_app.Db(db => db.TrainingDays.Any(t => t.ClientId == stranger.Id)));
 
             var training = _app.Db(db => db.TrainingDays.Single(t => t.ClientId == user.Id));
             Assert.Equal(coach.Id, training.CreatedByUserId);
@@ -147,6 +153,11 @@ namespace PowerCoach.Tests
             var sets = _app.Db(db => db.ExerciseSets.Where(s => db.TrainingExercises.Any(te => te.Id == s.TrainingExerciseId && te.TrainingDayId == id)).ToList());
             Assert.Equal((5, 80.0), (sets.Single().Repetitions, sets.Single().Weight));
             Assert.Equal(new DateTime(2027, 1, 11), _app.Db(db => db.TrainingDays.Single(t => t.Id == id).Date));
+
+            // An update that fails on an unknown exercise keeps the stored exercises and sets.
+            update["Exercises[0].ExerciseId"] = Guid.NewGuid().ToString();
+            await client.PostForm($"/Training/Details/{id}", "/Training/UpdateTraining", update);
+            Assert.Equal(1, _app.Db(db => db.ExerciseSets.Count(s => db.TrainingExercises.Any(te => te.Id == s.TrainingExerciseId && te.TrainingDayId == id))));
 
             await client.PostForm($"/Training/Details/{id}", "/Training/DeleteTraining", new() { ["id"] = id.ToString() });
             Assert.False(_app.Db(db => db.TrainingDays.Any(t => t.Id == id) || db.TrainingExercises.Any(te => te.TrainingDayId == id)));

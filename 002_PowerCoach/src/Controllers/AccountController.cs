@@ -296,6 +296,7 @@ namespace PowerCoach.Controllers
 
             try
             {
+                string oldImagePath = null;
                 // The description is always overwritten, including with null or empty input.
                 user.ProfileDescription = model.NewProfileDescription;
                 if (model.Gender.HasValue) user.Gender = model.Gender.Value;
@@ -343,11 +344,7 @@ namespace PowerCoach.Controllers
                     {
                         // The leading slash is trimmed because Path.Combine would treat a rooted
                         // second path as absolute and drop WebRootPath.
-                        var oldImagePath = Path.Combine(_webHostEnvironment.WebRootPath, user.ProfilePictureUrl.TrimStart('/'));
-                        if (System.IO.File.Exists(oldImagePath))
-                        {
-                            System.IO.File.Delete(oldImagePath);
-                        }
+                        oldImagePath = Path.Combine(_webHostEnvironment.WebRootPath, user.ProfilePictureUrl.TrimStart('/'));
                     }
 
                     // The user id plus a fresh Guid gives a new file name on every upload, so
@@ -366,6 +363,11 @@ namespace PowerCoach.Controllers
                 // A single save stores the description, weight and picture URL. The image file is
                 // already on disk at this point.
                 await _context.SaveChangesAsync();
+                // The old picture is deleted only after the new one is written and its URL saved.
+                if (oldImagePath != null && System.IO.File.Exists(oldImagePath))
+                {
+                    System.IO.File.Delete(oldImagePath);
+                }
                 TempData["Success"] = "Profil byl úspěšně aktualizován.";
             }
             catch (Exception ex)

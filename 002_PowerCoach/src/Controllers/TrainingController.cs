@@ -56,6 +56,12 @@ namespace PowerCoach.Controllers
             try
             {
                 var currentUser = await _context.Users.FirstOrDefaultAsync(u => u.Username == User.Identity.Name);
+                // Trénink lze vytvořit jen sobě, svému klientovi (trenér) nebo komukoli (administrátor)
+                if (currentUser == null || (model.ClientId != currentUser.Id && currentUser.Role != UserRole.Admin &&
+                    !(currentUser.Role == UserRole.Coach && await _context.Users.AnyAsync(u => u.Id == model.ClientId && u.CoachId == currentUser.Id))))
+                {
+                    return Forbid();
+                }
                 var trainingDayId = Guid.NewGuid();
                 var trainingDay = new TrainingDay
                 {
@@ -192,6 +198,8 @@ namespace PowerCoach.Controllers
         {
             try
             {
+                // Obě uložení níže proběhnou v jedné transakci, takže chyba při druhém vrátí i mazání
+                await using var transaction = await _context.Database.BeginTransactionAsync();
                 var accessibleTrainings = await AccessibleTrainings(_context.TrainingDays);
                 var existingTraining = await accessibleTrainings
                     .Include(td => td.TrainingExercises)
@@ -270,6 +278,7 @@ namespace PowerCoach.Controllers
                 }
 
                 await _context.SaveChangesAsync();
+                await transaction.CommitAsync();
                 TempData["Success"] = "Trénink byl úspěšně aktualizován.";
                 return RedirectToAction(nameof(Index));
             }

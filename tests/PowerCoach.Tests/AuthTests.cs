@@ -28,6 +28,10 @@ namespace PowerCoach.Tests
         {
             var client = _app.Browser();
             var email = "reg_client@test.local";
+            // A team is chosen by a click on its entry; none is preselected.
+            var form = await client.GetStringAsync("/Auth/RegisterClient");
+            Assert.Contains("onclick=\"selectTeam(this.textContent, this)\">TestTeam<", form);
+            Assert.Contains("name=\"SelectedTeam\" value=\"\"", form);
             var registered = await client.PostForm("/Auth/RegisterClient", "/Auth/RegisterClient", Registration("reg_client", email, "Client"));
             Assert.Equal("/Auth/RegistrationSuccess", registered.Headers.Location?.OriginalString);
             Assert.Equal(HttpStatusCode.OK, (await client.GetAsync("/Auth/RegistrationSuccess")).StatusCode);

@@ -85,13 +85,13 @@ Write(returnUrl);
 
         <div class=""mb-3"">
             <label asp-for=""Email"" class=""form-label""></label>
-            <input asp-for=""Email"" class=""form-control"" value=""alex.rivera@example.com"" placeholder=""you@example.com"" autocomplete=""email"" />
+            <input asp-for=""Email"" class=""form-control"" placeholder=""you@example.com"" autocomplete=""email"" />
             <span asp-validation-for=""Email"" class=""text-danger""></span>
         </div>
 
         <div class=""mb-4"">
             <label asp-for=""Password"" class=""form-label""></label>
-            <input asp-for=""Password"" type=""password"" class=""form-control"" value=""PASSWORD_PLACEHOLDER"" placeholder=""Your password"" autocomplete=""current-password"" />
+            <input asp-for=""Password"" type=""password"" class=""form-control"" placeholder=""Your password"" autocomplete=""current-password"" />
             <span asp-validation-for=""Password"" class=""text-danger""></span>
         </div>
 

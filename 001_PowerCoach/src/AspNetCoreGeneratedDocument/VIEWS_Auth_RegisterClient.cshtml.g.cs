@@ -150,7 +150,7 @@ var allianceTeams = ViewData["AllianceTeams"] as List<string> ?? new() { "TestTe
 #line hidden
 #nullable disable
             BeginContext(2731, 20, true);
-            WriteLiteral("                <div>");
+            WriteLiteral("                <div class=\"team-card-selectable\" onclick=\"selectTeam(this.textContent, this)\">");
             EndContext();
             BeginContext(2752, 11, false);
 #nullable restore
@@ -172,25 +172,25 @@ Write(teamName);
 #line hidden
 #nullable disable
             BeginContext(2777, 670, true);
-            WriteLiteral(@"                <input type=""hidden"" id=""selectedTeam"" name=""SelectedTeam"" value=""TestTeam"" />
+            WriteLiteral(@"                <input type=""hidden"" id=""selectedTeam"" name=""SelectedTeam"" value="""" />
             </div>
         </div>
 
         <div class=""mb-3"">
             <label asp-for=""FirstName"" class=""form-label""></label>
-            <input asp-for=""FirstName"" class=""form-control"" value=""Alex"" placeholder=""John"" />
+            <input asp-for=""FirstName"" class=""form-control"" placeholder=""John"" />
             <span asp-validation-for=""FirstName"" class=""text-danger""></span>
         </div>
 
         <div class=""mb-3"">
             <label asp-for=""LastName"" class=""form-label""></label>
-            <input asp-for=""LastName"" class=""form-control"" value=""Rivera"" placeholder=""Doe"" />
+            <input asp-for=""LastName"" class=""form-control"" placeholder=""Doe"" />
             <span asp-validation-for=""LastName"" class=""text-danger""></span>
         </div>
 
         <div class=""mb-3"">
             <label asp-for=""Email"" class=""form-label""></label>
-            <input asp-for=""Email"" class=""form-control"" value=""alex.rivera@example.com"" placeholder=""you@example.com"" />
+            <input asp-for=""Email"" class=""form-control"" placeholder=""you@example.com"" />
             <span asp-validation-for=""Email"" class=""text-danger""></span>
         ");
             EndContext();
@@ -199,13 +199,13 @@ Write(teamName);
 
         <div class=""mb-3"">
             <label asp-for=""Password"" class=""form-label""></label>
-            <input asp-for=""Password"" type=""password"" class=""form-control"" value=""PASSWORD_PLACEHOLDER"" placeholder=""At least 8 characters"" />
+            <input asp-for=""Password"" type=""password"" class=""form-control"" placeholder=""At least 8 characters"" />
             <span asp-validation-for=""Password"" class=""text-danger""></span>
         </div>
 
         <div class=""mb-4"">
             <label asp-for=""ConfirmPassword"" class=""form-label""></label>
-            <input asp-for=""ConfirmPassword"" type=""password"" class=""form-control"" value=""PASSWORD_PLACEHOLDER"" placeholder=""Repeat your password"" />
+            <input asp-for=""ConfirmPassword"" type=""password"" class=""form-control"" placeholder=""Repeat your password"" />
             <span asp-validation-for=""ConfirmPassword"" class=""text-danger""></span>
         </div>
 

@@ -22,7 +22,7 @@ namespace PowerCoach.Controllers
             }
 
             // Route to appropriate home page based on role
-            if (userRole == "Client")
+            if (userRole == "Client" || userRole == "Swimmers")
             {
                 return RedirectToAction("ClientHome", "Client");
             }
@@ -30,8 +30,8 @@ namespace PowerCoach.Controllers
             {
                 return RedirectToAction("CoachHome", "Coach");
             }
-            // For unknown roles, sign out and redirect to login
-            await HttpContext.SignOutAsync(Microsoft.AspNetCore.Authentication.JwtBearer.JwtBearerDefaults.AuthenticationScheme);
+            // For unknown roles, drop the JWT cookie (the bearer scheme cannot sign out) and redirect to login
+            Response.Cookies.Delete("jwt");
             return RedirectToAction("Login", "Auth");
         }
 
@@ -120,6 +120,13 @@ namespace PowerCoach.Controllers
                         StartDate = now,
                     };
 
+                    // The old coach profile ends where the new one starts.
+                    coach.EndDate = now;
+                    userFromDb.FirstName = model.FirstName;
+                    userFromDb.LastName = model.LastName;
+                    userFromDb.Email = model.Email;
+                    userFromDb.Phone = model.Phone;
+
                     ApplicationDbContext.Context.Coaches.Add((newCoach));
                     ApplicationDbContext.Context.Coaches.Update(coach);
                     await ApplicationDbContext.Context.SaveChangesAsync();
@@ -164,13 +171,18 @@ namespace PowerCoach.Controllers
                         Coachs = [.. swimmer.Coachs],
                     };
 
-                    ApplicationDbContext.Context.Remove(swimmer);
                     coach.Swimmers.Add(newSwimmer);
+                    userFromDb.FirstName = model.FirstName;
+                    userFromDb.LastName = model.LastName;
+                    userFromDb.Email = model.Email;
+                    userFromDb.Phone = model.Phone;
 
                     ApplicationDbContext.Context.Swimmers.Add(newSwimmer);
                     ApplicationDbContext.Context.Swimmers.Update(swimmer);
                     ApplicationDbContext.Context.Swimmers.Update(newSwimmer);
                     ApplicationDbContext.Context.Coaches.Update(coach);
+                    // Removed after the updates, which would otherwise mark the old profile modified again.
+                    ApplicationDbContext.Context.Remove(swimmer);
                     await ApplicationDbContext.Context.SaveChangesAsync();
                 }
                 else

@@ -19,11 +19,14 @@ namespace PowerCoach.Controllers
 
         [HttpPost]
         [ValidateAntiForgeryToken]
+        [Authorize(Roles = "Coach")]
         public async Task<IActionResult> Accept(Guid id)
         {
-            await CoachingRequestService.AcceptRequest(id);
-
-            TempData["Message"] = "Žádost schválena.";
+            // Only a request addressed to the signed-in coach is accepted.
+            if (await CoachingRequestService.AcceptRequest(GetUserId(), id))
+                TempData["Message"] = "Žádost schválena.";
+            else
+                TempData["Message"] = "Žádost nebyla nalezena.";
 
             // Redirect back to the requested pending requests page
             return RedirectToAction("Requests");
@@ -31,11 +34,14 @@ namespace PowerCoach.Controllers
 
         [HttpPost]
         [ValidateAntiForgeryToken]
+        [Authorize(Roles = "Coach")]
         public async Task<IActionResult> Reject(Guid id)
         {
-            await CoachingRequestService.RejectRequest(id);
-
-            TempData["Message"] = "Žádost odmítnuta.";
+            // Only a request addressed to the signed-in coach is rejected.
+            if (await CoachingRequestService.RejectRequest(GetUserId(), id))
+                TempData["Message"] = "Žádost odmítnuta.";
+            else
+                TempData["Message"] = "Žádost nebyla nalezena.";
 
             // Redirect back to the requested pending requests page
             return RedirectToAction("Requests");

@@ -40,7 +40,7 @@ namespace PowerCoach.Controllers
 
             var success = await CommentService.DeleteComment(currentUserId, id);
 
-            return Ok();
+            return success ? Ok() : NotFound();
         }
     }
 }

@@ -22,19 +22,17 @@ namespace PowerCoach.Services
         /// </summary>
         public async Task<double?> GetPersonalBestForExercise(Guid userId, Guid exerciseId)
         {
-            var maxWeight = await (from td in _context.TrainingDays
-                                   where td.ClientId == userId && td.IsCompleted
-                                   join te in _context.TrainingExercises
-                                       on td.Id equals te.TrainingDayId
-                                   where te.ExerciseId == exerciseId
-                                   join es in _context.ExerciseSets
-                                       on te.Id equals es.TrainingExerciseId
-                                   where es.Repetitions == 1
-                                   orderby es.Weight descending
-                                   select (double?)es.Weight)
-                                   .FirstOrDefaultAsync();
-
-            return maxWeight;
+            return await (from td in _context.TrainingDays
+                          where td.ClientId == userId && td.IsCompleted
+                          join te in _context.TrainingExercises
+                              on td.Id equals te.TrainingDayId
+                          where te.ExerciseId == exerciseId
+                          join es in _context.ExerciseSets
+                              on te.Id equals es.TrainingExerciseId
+                          where es.Repetitions == 1
+                          orderby es.Weight descending
+                          select (double?)es.Weight)
+                          .FirstOrDefaultAsync();
         }
 
         /// <summary>
@@ -89,22 +87,20 @@ namespace PowerCoach.Services
             // Each matching set becomes its own record, so a day with several sets at this
             // repetition count shows up more than once. The date keeps its time part, unlike the
             // per-day grouping in GetExerciseHistory.
-            var rawData = await (from td in _context.TrainingDays
-                                 where td.ClientId == userId && td.IsCompleted
-                                 orderby td.Date descending
-                                 join te in _context.TrainingExercises on td.Id equals te.TrainingDayId
-                                 where te.ExerciseId == exerciseId
-                                 join es in _context.ExerciseSets on te.Id equals es.TrainingExerciseId
-                                 where es.Repetitions == repetitions
-                                 select new { TrainingDay = td, Set = es })
-                                 .Select(x => new ExerciseProgressRecord
-                                 {
-                                     Date = x.TrainingDay.Date,
-                                     Weight = x.Set.Weight
-                                 })
-                                 .ToListAsync();
-
-            return rawData;
+            return await (from td in _context.TrainingDays
+                          where td.ClientId == userId && td.IsCompleted
+                          orderby td.Date descending
+                          join te in _context.TrainingExercises on td.Id equals te.TrainingDayId
+                          where te.ExerciseId == exerciseId
+                          join es in _context.ExerciseSets on te.Id equals es.TrainingExerciseId
+                          where es.Repetitions == repetitions
+                          select new { TrainingDay = td, Set = es })
+                          .Select(x => new ExerciseProgressRecord
+                          {
+                              Date = x.TrainingDay.Date,
+                              Weight = x.Set.Weight
+                          })
+                          .ToListAsync();
         }
     }
 }

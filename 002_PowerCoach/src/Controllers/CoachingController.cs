@@ -21,7 +21,7 @@ namespace PowerCoach.Controllers
 
         
 
-        // 2. Notifikace - žádosti o koučování
+        // Notifikace - žádosti o koučování
         [HttpGet]
         public async Task<IActionResult> Requests()
         {

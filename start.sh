@@ -12,4 +12,4 @@ SMTP=$!
 dotnet run --project stubs/StripeStub --urls http://localhost:12111 >/tmp/stripestub.log 2>&1 &
 STUB=$!
 trap 'kill $SMTP $STUB 2>/dev/null' EXIT INT TERM
-dotnet run --project 001_PowerCoach/src/PowerCoach.csproj
+dotnet run --project src/PowerCoach/PowerCoach.csproj
